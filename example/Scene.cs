@@ -19,7 +19,7 @@ public static class Scene
 			camera.AddComponent<Camera>();
 			CameraShake shake = camera.AddComponent<CameraShake>();
 			shake.duration = 0.5f;
-			shake.animationCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
+			shake.animationCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.2f));
 
 			GameObject menu = new GameObject("Menu"), options = new GameObject("Options"), cutscene = new GameObject("Cutscene");
 			GameObject gui = new GameObject("GUI"), pause = new GameObject("Pause"), gameOver = new GameObject("Game Over");

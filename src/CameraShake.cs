@@ -29,11 +29,11 @@ public class CameraShake : MonoBehaviour
         {
             elapsedTime += Time.deltaTime;
             float strength = animationCurve.Evaluate(elapsedTime / duration);
-            // The offset radius follows the curve over normalized time 0 to 1. The last frame's
-            // offset remains after the loop ends.
+            // The offset radius follows the curve over normalized time 0 to 1.
             transform.position = startPosition + Random.insideUnitSphere * strength;
             yield return null;
 
         }
+        transform.position = startPosition;
     }
 }

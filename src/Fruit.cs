@@ -70,8 +70,8 @@ public class Fruit : MonoBehaviour
 		// Turning the collider off keeps the same fruit from being sliced twice.
 		fruitCollider.enabled = false;
 
-		// Atan2(x, y) measures from +Y toward +X, so a rightward swipe (1, 0) gives 90°.
-		float angle = Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
+		// Atan2(y, x) measures from +X toward +Y, so a rightward swipe (1, 0) gives 0°.
+		float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 		sliced.transform.rotation = Quaternion.Euler(0f, 0f, angle);
 
 		Rigidbody[] slices = sliced.GetComponentsInChildren<Rigidbody>();

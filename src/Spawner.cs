@@ -62,6 +62,11 @@ public class Spawner : MonoBehaviour
 
 	}
 
+	private void Update()
+	{
+		elapsedTime += Time.deltaTime;
+	}
+
 	private IEnumerator Spawn()
 	{
 		// Scaled time is used, so spawning stays frozen while timeScale is 0.
@@ -69,9 +74,7 @@ public class Spawner : MonoBehaviour
 
 		while (enabled)
 		{
-			// Adds one frame's delta per spawn rather than the time waited. With progressionRate
-			// 30, p = elapsedTime / 30.
-			elapsedTime += Time.deltaTime;
+			// Update counts elapsedTime in scaled time. With progressionRate 30, p = elapsedTime / 30.
 			float p = enableProgression && progressionRate > 0 ? elapsedTime / progressionRate : 0f;
 
 			// Dynamically adjust specialSpawnChance
