@@ -255,7 +255,7 @@ namespace UnityEngine
 		}
 
 		public void PlayOneShot(AudioClip shot, float volumeScale) => Say("play", shot, volume * volumeScale);
-		static void Say(string what, AudioClip c, float loudness) => Console.WriteLine($"sound: {what} {c?.name} at {loudness:0.##}");
+		static void Say(string what, AudioClip c, float loudness) => Console.WriteLine(FormattableString.Invariant($"sound: {what} {c?.name} at {loudness:0.##}"));
 	}
 
 	public struct Keyframe
