@@ -60,7 +60,8 @@ public class AudioManager : MonoBehaviour
 
 		sfxSource = gameObject.AddComponent<AudioSource>();
 		sfxSource.playOnAwake = false;
-		sfxSource.volume = sfxVolume;
+		// Each one-shot passes sfxVolume as its scale, so the source itself stays at full volume.
+		sfxSource.volume = 1f;
 
 		// Link sliders if assigned
 		if (bgmSlider != null)
@@ -128,8 +129,7 @@ public class AudioManager : MonoBehaviour
 	// --- SFX control ---
 	public void SetSfxVolume()
 	{
-		// Only the stored value changes here. sfxSource.volume keeps what Awake set, and each
-		// one-shot also passes sfxVolume as its scale.
+		// Only the stored value changes here. Each one-shot passes sfxVolume as its scale.
 		sfxVolume = sfxSlider.value;
 		// Save SFX volume
 		PlayerPrefs.SetFloat("SFX_VOLUME", sfxVolume);

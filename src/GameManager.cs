@@ -230,6 +230,12 @@ public class GameManager : MonoBehaviour
 		score = 0;
 		scoreText.text = score.ToString();
 
+		// A combo left from the last round ends here, with its count and display.
+		comboCount = 0;
+		comboUIVisible = false;
+		comboText.gameObject.SetActive(false);
+		comboLabelText.gameObject.SetActive(false);
+
 		// Removes leftover fruit and bombs. Destroy takes effect at the end of the frame.
 		ClearScene();
 	}

@@ -240,6 +240,9 @@ public class GameTests : SceneTest
 		Assert.Equal("0", game.scoreText.text);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Object.FindFirstObjectByType<Blade>().enabled && spawner.enabled);
+		Assert.False(game.comboText.gameObject.activeSelf);
+		Slice(spawner.fruitsPrefab[0]);
+		Assert.Equal("1x", game.comboText.text);
 	}
 
 	[Fact]
