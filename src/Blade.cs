@@ -53,7 +53,7 @@ public class Blade : MonoBehaviour
         Vector3 mousePos = Mouse.current.position.ReadValue();
         // The depth used is the world origin's screen-space z, so the point maps back onto the
         // plane through the origin.
-        Vector3 newPosition = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, cam.WorldToScreenPoint(new Vector3(0,0,0)).z));
+        Vector3 newPosition = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, cam.WorldToScreenPoint(Vector3.zero).z));
         newPosition.z = 0;
 
 		Debug.Log(newPosition + " >> " + transform.position);
@@ -80,7 +80,7 @@ public class Blade : MonoBehaviour
     private void ContinueSlicing()
     {
         Vector3 mousePos = Mouse.current.position.ReadValue();
-        Vector3 newPosition = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, cam.WorldToScreenPoint(new Vector3(0,0,0)).z));
+        Vector3 newPosition = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, cam.WorldToScreenPoint(Vector3.zero).z));
         newPosition.z = 0;
 
         // This is the per-frame displacement, which Fruit reads for cut angle and impulse. Moving

@@ -48,7 +48,7 @@ public abstract class SceneTest
 	/// <summary>Throws the prefab at the centre of the view and swipes through it.</summary>
 	protected static GameObject Slice(GameObject prefab)
 	{
-		GameObject thrown = Object.Instantiate(prefab, new Vector3(0f, 0f, 0f), default);
+		GameObject thrown = Object.Instantiate(prefab, Vector3.zero, default);
 		Swipe(new Vector3(340f, 300f, 0f), 120f);
 		return thrown;
 	}
@@ -147,7 +147,7 @@ public class GameTests : SceneTest
 		Assert.True(fruit.sliced.activeSelf);
 		Assert.Equal(0f, fruit.sliced.transform.rotation.eulerAngles.z);
 		Assert.Equal("2", game.scoreText.text);
-		Fruit missed = Object.Instantiate(spawner.fruitsPrefab[0], new Vector3(0f, 0f, 0f), default).GetComponent<Fruit>();
+		Fruit missed = Object.Instantiate(spawner.fruitsPrefab[0], Vector3.zero, default).GetComponent<Fruit>();
 		Play("mouse 340 300", "mouse 400 300", "mouse 460 300");
 		Assert.True(missed.whole.activeSelf);
 		Assert.Equal("2", game.scoreText.text);
